@@ -13,7 +13,7 @@ namespace AlphaControlAgent
 		public ProjectInstaller()
 		{
 			InitializeComponent();
-
+			AlphaControlAgentInstaller.DelayedAutoStart = GetInfo.ReadDisableDelayedStartFromRegistry();
 		}
 		private void AlphaControlAgentProcessInstaller_AfterInstall(object sender, InstallEventArgs e)
 		{

@@ -33,7 +33,7 @@ namespace AlphaControlAgent
 
             // The archive is created inside the folder being zipped, after the file list is built,
             // so it is not in its own list.
-            string outPath = inputFolderPath + "\\" + outputPathAndFile;
+            string outPath = inputFolderPath + Path.DirectorySeparatorChar + outputPathAndFile;
 
             ZipOutputStream oZipStream = new ZipOutputStream(File.Create(outPath)); // create zip stream
             if (password != null && password != String.Empty)
@@ -128,13 +128,13 @@ namespace AlphaControlAgent
 
                         if (fileName != String.Empty)
                         {
-                            string fullFileName = directoryName + "\\" + theEntry.Name;
+                            string fullFileName = directoryName + Path.DirectorySeparatorChar + theEntry.Name;
                             // Removes a space after a separator, so paths like "out\ name" become
                             // "out\name"; basePath gets the same treatment so the comparison below
                             // matches.
                             fullFileName = fullFileName.Replace("\\ ", "\\");
 
-                            string basePath = Path.GetFullPath((directoryName + "\\").Replace("\\ ", "\\"));
+                            string basePath = Path.GetFullPath((directoryName + Path.DirectorySeparatorChar).Replace("\\ ", "\\"));
                             // Rejects entries whose resolved path leaves outputFolder, for example
                             // names containing "..". A sibling folder whose name begins with the
                             // output folder's name would still pass this prefix test.
