@@ -136,8 +136,7 @@ namespace AlphaControlAgent
 
                             string basePath = Path.GetFullPath((directoryName + Path.DirectorySeparatorChar).Replace("\\ ", "\\"));
                             // Rejects entries whose resolved path leaves outputFolder, for example
-                            // names containing "..". A sibling folder whose name begins with the
-                            // output folder's name would still pass this prefix test.
+                            // names containing "..".
                             if (!Path.GetFullPath(fullFileName).StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
                             {
                                 _logger.ErrorException("UnzipFiles", new IOException("Zip entry is outside of the output folder: " + theEntry.Name));

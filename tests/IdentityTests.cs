@@ -8,7 +8,7 @@ namespace AlphaControlAgent.Tests
         [Fact]
         public void AgentIdIsANewGuidKeptEncryptedAndAccountIdComesFromTheRegistry()
         {
-            AgentRegistry.Set("AccountId", AgentRegistry.AccountId); // and AgentId is absent before the process's first call
+            AgentRegistry.Set("AccountId", AgentRegistry.AccountId); // AgentRegistry's first use removed AgentId
             string agentId = GetInfo.GetDecryptedAgentId();
 
             Assert.True(Guid.TryParse(agentId, out _));
