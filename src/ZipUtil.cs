@@ -29,37 +29,39 @@ namespace AlphaControlAgent
             trimLength += 1; //remove '\'
 
             FileStream ostream;
-            byte[] obuffer;
 
-            // The archive is created inside the folder being zipped, after the file list is built,
-            // so it is not in its own list.
+            // The archive is created inside the folder being zipped; an archive of the same name
+            // left there by an earlier call is taken out of the file list.
             string outPath = inputFolderPath + Path.DirectorySeparatorChar + outputPathAndFile;
+            ar.Remove(outPath);
 
             ZipOutputStream oZipStream = new ZipOutputStream(File.Create(outPath)); // create zip stream
-            if (password != null && password != String.Empty)
-                oZipStream.Password = password;
-
-            oZipStream.SetLevel(9); // maximum compression
-            foreach (string Fil in ar) // for each file, generate a zipentry
+            try
             {
-                // Directory entries keep their trailing '/', which SharpZipLib treats as a
-                // directory entry.
-                ZipEntry oZipEntry = new ZipEntry(Fil.Remove(0, trimLength));
-                oZipStream.PutNextEntry(oZipEntry);
+                if (password != null && password != String.Empty)
+                    oZipStream.Password = password;
 
-                if (!Fil.EndsWith(@"/")) // if a file ends with '/' its a directory
+                oZipStream.SetLevel(9); // maximum compression
+                foreach (string Fil in ar) // for each file, generate a zipentry
                 {
-                    ostream = File.OpenRead(Fil);
-                    // Reads the whole file into memory; a single Read can return fewer bytes than
-                    // asked for.
-                    obuffer = new byte[ostream.Length];
-                    ostream.Read(obuffer, 0, obuffer.Length);
-                    ostream.Close();
-                    oZipStream.Write(obuffer, 0, obuffer.Length);
+                    // Directory entries keep their trailing '/', which SharpZipLib treats as a
+                    // directory entry.
+                    ZipEntry oZipEntry = new ZipEntry(Fil.Remove(0, trimLength));
+                    oZipStream.PutNextEntry(oZipEntry);
+
+                    if (!Fil.EndsWith(@"/")) // if a file ends with '/' its a directory
+                    {
+                        ostream = File.OpenRead(Fil);
+                        ostream.CopyTo(oZipStream);
+                        ostream.Close();
+                    }
                 }
+                oZipStream.Finish();
             }
-            oZipStream.Finish();
-            oZipStream.Close();
+            finally
+            {
+                oZipStream.Close();
+            }
         }
 
         private static ArrayList GenerateFileList(string Dir)

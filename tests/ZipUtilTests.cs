@@ -23,6 +23,7 @@ namespace AlphaControlAgent.Tests
             string output = Path.Combine(root, "out");
 
             ZipUtil.ZipFiles(input, "package.zip", "secret");
+            ZipUtil.ZipFiles(input, "package.zip", "secret"); // the first archive is not zipped into the second
 
             Assert.False(ZipUtil.UnZipFiles(zip, output, "wrong", false));
             Assert.True(ZipUtil.UnZipFiles(zip, output, "secret", true));
