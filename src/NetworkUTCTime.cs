@@ -105,14 +105,14 @@ namespace AlphaControlAgent
                     if (!IsOffsetUpToDate(offsetRequiredUpToDateLevel)) // only update if our offset is old, checking with this method gives the possibility to choose more par scenario per scenario
                                                                         // procedures that doesn't need to be 100% exact could use a big tollerance and avoid network calls each time they are called
                         UpdateOffsetFromNetworkTime();
+
+                    // Null only until the first successful update; after that an old offset is
+                    // returned even if refreshing it failed.
+                    if (!offsetFromNetworkTime.HasValue)
+                        return null; // check if setup was successful
+
+                    return utcNow?.Add(offsetFromNetworkTime.Value) ?? DateTime.UtcNow.Add(offsetFromNetworkTime.Value); // this is our 100% sure utc now
                 }
-
-                // Null only until the first successful update; after that an old offset is
-                // returned even if refreshing it failed.
-                if (!offsetFromNetworkTime.HasValue)
-                    return null; // check if setup was successful
-
-                return utcNow?.Add(offsetFromNetworkTime.Value) ?? DateTime.UtcNow.Add(offsetFromNetworkTime.Value); // this is our 100% sure utc now
             }
             catch (Exception ex) // OK to catch everything here, we don't want GetAccurateUtcNow() to crash anything
             {
@@ -123,7 +123,8 @@ namespace AlphaControlAgent
             {
                 // Runs on success and on exception alike, so the out flag reports freshness
                 // against the level the caller asked for.
-                isOffsetUpToDate = IsOffsetUpToDate(offsetRequiredUpToDateLevel); // this will work even if offset update fails
+                lock (updateOffsetLock)
+                    isOffsetUpToDate = IsOffsetUpToDate(offsetRequiredUpToDateLevel); // this will work even if offset update fails
             }
         }
 
@@ -157,14 +158,20 @@ namespace AlphaControlAgent
             var ipEndPoint = new IPEndPoint(addresses[0], 123);
             //NTP uses UDP
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            // The timeout is set after Connect but before Receive, which is the call it guards; a
-            // timeout throws SocketException.
-            socket.Connect(ipEndPoint);
-            //Stops code hang if NTP is blocked
-            socket.ReceiveTimeout = 3000;
-            socket.Send(ntpData);
-            socket.Receive(ntpData);
-            socket.Close();
+            try
+            {
+                // The timeout is set after Connect but before Receive, which is the call it guards; a
+                // timeout throws SocketException, and the socket is closed all the same.
+                socket.Connect(ipEndPoint);
+                //Stops code hang if NTP is blocked
+                socket.ReceiveTimeout = 3000;
+                socket.Send(ntpData);
+                socket.Receive(ntpData);
+            }
+            finally
+            {
+                socket.Close();
+            }
             //Offset to get to the "Transmit Timestamp" field (time at which the reply 
             //departed the server for the client, in 64-bit timestamp format."
             const byte serverReplyTime = 40;
