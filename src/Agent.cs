@@ -57,7 +57,8 @@ namespace AlphaControlAgent
 
         protected override void OnStart(string[] args)
         {
-            _AlphaControlHost = (string)Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent")?.GetValue("AlphaControlHost", "") ?? "";
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent"))
+                _AlphaControlHost = (string)key?.GetValue("AlphaControlHost", "") ?? "";
             networkUTCTime = new NetworkUTCTime(this);
             SystemFreezeListener.SystemDefrosted += OnSystemDefrosted;
             _logger.Info($"Agent started. AgentId: {GetInfo.GetDecryptedAgentId()}, AccountId: {GetInfo.GetAccountId()}, MachineId: {GetInfo.MachineID}, network UTC time: {networkUTCTime.GetUtcNowAccordingToOffset(null, null, out _):o}");

@@ -114,14 +114,16 @@ namespace AlphaControlAgent
 		{
 			try
 			{
-				RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent", true);
-				string result = (string)regk.GetValue("MachineId", "");
-				if (result.StartsWith("Unknown"))
+				using (RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent", true))
 				{
-					result = WriteMachineIdToRegistry(result, regk);
-				}
+					string result = (string)regk.GetValue("MachineId", "");
+					if (result.StartsWith("Unknown"))
+					{
+						result = WriteMachineIdToRegistry(result, regk);
+					}
 
-				return result;
+					return result;
+				}
 			}
 			catch
 			{
@@ -140,8 +142,8 @@ namespace AlphaControlAgent
 				{
 					try
 					{
-						RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent", true);
-						encryptedAgentId = (string)regk.GetValue("AgentId", "");
+						using (RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent", true))
+							encryptedAgentId = (string)regk.GetValue("AgentId", "");
 					}
 					catch
 					{
@@ -425,9 +427,11 @@ namespace AlphaControlAgent
 		{
 			try
 			{
-				RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent");
-				string res = (string)regk.GetValue("EnablePubNubLogging", "0");
-				return res == "1";
+				using (RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent"))
+				{
+					string res = (string)regk.GetValue("EnablePubNubLogging", "0");
+					return res == "1";
+				}
 			}
 			catch
 			{
@@ -439,11 +443,13 @@ namespace AlphaControlAgent
 		{
 			try
 			{
-				RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent");
-				// The return is inverted, so true means delayed start is enabled. A missing key or
-				// value also yields true.
-				string res = (string)regk?.GetValue("DisableDelayedStart", "0");
-				return res != "1";
+				using (RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent"))
+				{
+					// The return is inverted, so true means delayed start is enabled. A missing key or
+					// value also yields true.
+					string res = (string)regk?.GetValue("DisableDelayedStart", "0");
+					return res != "1";
+				}
 			}
 			catch
 			{

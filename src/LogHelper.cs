@@ -11,9 +11,11 @@ namespace AlphaControlAgent
 		{
 			try
 			{
-				RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent");
-				string res = (string)regk.GetValue("EnableLogging", "0");
-				return res == "1";
+				using (RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent"))
+				{
+					string res = (string)regk.GetValue("EnableLogging", "0");
+					return res == "1";
+				}
 			}
 			catch
 			{
