@@ -37,7 +37,7 @@ namespace AlphaControlAgent
         {
             agent = _agent;
             // Each 12 hours update the Offset
-            timerUpdateOffset = new Timer(OnTimerTick, null, TimeSpan.Zero, TimeSpan.FromHours(12)); // check inside if offset should be updated
+            timerUpdateOffset = new Timer(OnTimerTick, null, TimeSpan.Zero, offsetUpdatingFrequency); // check inside if offset should be updated
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace AlphaControlAgent
             }
             catch (Exception ex) // OK to catch everything here, we don't want UpdateOffsetFromNetworkTime() to crash anything
             {
-                _logger.ErrorException($"NetworkUTCTime.UpdateOffsetFromNetworkTime() failed to get network time", ex);
+                _logger.ErrorException("NetworkUTCTime.UpdateOffsetFromNetworkTime() failed to get network time", ex);
                 try
                 {
                     // Fallback when NTP fails: use the cloud's clock through the configured host,
@@ -82,7 +82,7 @@ namespace AlphaControlAgent
                 }
                 catch (Exception ex1)
                 {
-                    _logger.ErrorException($"NetworkUTCTime.UpdateOffsetFromNetworkTime() failed to get cloud time", ex1);
+                    _logger.ErrorException("NetworkUTCTime.UpdateOffsetFromNetworkTime() failed to get cloud time", ex1);
                     return false;
                 }
             }
@@ -114,7 +114,7 @@ namespace AlphaControlAgent
                     return utcNow?.Add(offsetFromNetworkTime.Value) ?? DateTime.UtcNow.Add(offsetFromNetworkTime.Value); // this is our 100% sure utc now
                 }
             }
-            catch (Exception ex) // OK to catch everything here, we don't want GetAccurateUtcNow() to crash anything
+            catch (Exception ex) // OK to catch everything here, we don't want GetUtcNowAccordingToOffset() to crash anything
             {
                 _logger.ErrorException("GetUtcNowAccordingToOffset()", ex);
                 return null; // OK
@@ -139,8 +139,7 @@ namespace AlphaControlAgent
 
             if (!ts.HasValue) ts = offsetUpdatingFrequency; // use the same tollerance as the auto timer
             // Strict less-than: an offset exactly 12 hours old counts as stale.
-            var isUpToDate = DateTime.UtcNow.Subtract(lastSuccessfulOffsetUpdate.Value) < ts.Value; // still good
-            return isUpToDate;
+            return DateTime.UtcNow.Subtract(lastSuccessfulOffsetUpdate.Value) < ts.Value; // still good
         }
 
         private static DateTime GetNetworkTime()
@@ -180,14 +179,13 @@ namespace AlphaControlAgent
             //Get the seconds fraction
             ulong fractPart = BitConverter.ToUInt32(ntpData, serverReplyTime + 4);
             //Convert From big-endian to little-endian
-            intPart = (ulong)SwapEndianness(intPart);
-            fractPart = (ulong)SwapEndianness(fractPart);
+            intPart = SwapEndianness(intPart);
+            fractPart = SwapEndianness(fractPart);
             // The fraction is in units of 2^-32 seconds; e.g. 0x80000000 gives 500 ms.
             // intPart*1000 fits in a ulong because intPart is 32 bits.
             var milliseconds = (intPart * 1000) + ((fractPart * 1000) / 0x100000000L);
             //UTC time
-            var networkDateTime = (new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).AddMilliseconds((long)milliseconds);
-            return networkDateTime;
+            return new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
         }
 
         /// <summary>
