@@ -85,8 +85,8 @@ namespace AlphaControlAgent
                     // Expects the AlgorithmIdentifier for rsaEncryption with a NULL parameter,
                     // exactly 15 bytes; any other algorithm makes the method return with empty key
                     // parts.
-                    var oidWithWhatSeemsToBeApplicationLenghAndData = reader.ReadBytes(15);
-                    if (!oidWithWhatSeemsToBeApplicationLenghAndData.SequenceEqual(SeqOid))
+                    var algorithmIdentifier = reader.ReadBytes(15);
+                    if (!algorithmIdentifier.SequenceEqual(SeqOid))
                         return;
 
                     // BIT STRING
