@@ -24,7 +24,7 @@ namespace AlphaControlAgent
             ArrayList ar = GenerateFileList(inputFolderPath); // generate file list
             // Entry names are made relative to the parent of inputFolderPath, so they start with
             // the folder's own name; the +1 drops the separator.
-            int trimLength = (Directory.GetParent(inputFolderPath)).ToString().Length;
+            int trimLength = Directory.GetParent(inputFolderPath).ToString().Length;
             // find number of chars to remove     // from orginal file path
             trimLength += 1; //remove '\'
 
