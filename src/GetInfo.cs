@@ -39,7 +39,7 @@ namespace AlphaControlAgent
 			{
 				// Takes the MAC of the first adapter with IP enabled; WMI enumeration order
 				// decides which one that is. If none match, an empty string is returned.
-				if ((bool)mo["IPEnabled"] == true)
+				if ((bool)mo["IPEnabled"])
 				{
 					MACAddress = mo["MacAddress"].ToString();
 					mo.Dispose();
@@ -53,7 +53,6 @@ namespace AlphaControlAgent
 		private static string GetCPUId()
 		{
 			string cpuInfo = string.Empty;
-			string temp = string.Empty;
 			ManagementClass mc = new ManagementClass("Win32_Processor");
 			ManagementObjectCollection moc = mc.GetInstances();
 			foreach (ManagementObject mo in moc)
@@ -343,7 +342,7 @@ namespace AlphaControlAgent
 		{
 			try
 			{
-				Guid g = new Guid(s);
+				new Guid(s);
 				return true;
 			}
 			catch
@@ -376,9 +375,8 @@ namespace AlphaControlAgent
 			{
 				// The format is "<cpu id>-<volume serial>" for the system drive, using the first
 				// letter of the system directory.
-				string m_ID = GetCPUId() + "-" +
-							  GetVolumeSerial(Environment.SystemDirectory.Substring(0, 1));
-				return m_ID;
+				return GetCPUId() + "-" +
+					   GetVolumeSerial(Environment.SystemDirectory.Substring(0, 1));
 			}
 			catch
 			{
