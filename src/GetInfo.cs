@@ -437,13 +437,13 @@ namespace AlphaControlAgent
 			}
 		}
 
-		public static bool ReadDisableDelayedStartFromRegistry()
+		public static bool ReadDelayedAutoStartFromRegistry()
 		{
 			try
 			{
 				using (RegistryKey regk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GALROMEX Networks\AlphaAgent"))
 				{
-					// The return is inverted, so true means delayed start is enabled. A missing key or
+					// True, for a delayed start, unless DisableDelayedStart is "1"; a missing key or
 					// value also yields true.
 					string res = (string)regk?.GetValue("DisableDelayedStart", "0");
 					return res != "1";

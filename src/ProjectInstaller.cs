@@ -13,7 +13,7 @@ namespace AlphaControlAgent
 		public ProjectInstaller()
 		{
 			InitializeComponent();
-			AlphaControlAgentInstaller.DelayedAutoStart = GetInfo.ReadDisableDelayedStartFromRegistry();
+			AlphaControlAgentInstaller.DelayedAutoStart = GetInfo.ReadDelayedAutoStartFromRegistry();
 		}
 		private void AlphaControlAgentProcessInstaller_AfterInstall(object sender, InstallEventArgs e)
 		{
